@@ -78,6 +78,26 @@ namespace InstrumentEditorControlEDITMGRLib
         [global::System.Runtime.InteropServices.Guid("2B9595FB-148D-4CAD-B64D-BB401FC399FF")]
         public class InstrumentEditorControlEditMgrClass : _DInstrumentEditorControlEditMgr, InstrumentEditorControlEditMgr, _DInstrumentEditorControlEditMgrEvents_Event
     {
+        [global::System.Runtime.InteropServices.DispId(1)]
+        public virtual extern string Method
+        {
+            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.BStr)]
+            get;
+            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            [param: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.BStr)]
+            set;
+        }
+
+        [global::System.Runtime.InteropServices.DispId(2)]
+        public virtual extern bool Modified
+        {
+            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            get;
+            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
+            set;
+        }
+
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         [global::System.Runtime.InteropServices.DispId(-552)]
         public virtual extern void AboutBox();
@@ -113,6 +133,18 @@ namespace InstrumentEditorControlEDITMGRLib
         /// This interface is IDispatch-only, so calls bind by DispId, not by member order. A DispId
         /// here must match the class's copy of the same method.
         /// </summary>
+        [global::System.Runtime.InteropServices.DispId(1)]
+        string Method
+        {
+            [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.BStr)]
+            get;
+            [param: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.BStr)]
+            set;
+        }
+
+        [global::System.Runtime.InteropServices.DispId(2)]
+        bool Modified { get; set; }
+
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         [global::System.Runtime.InteropServices.DispId(-552)]
         void AboutBox();
@@ -132,5 +164,29 @@ namespace InstrumentEditorControlEDITMGRLib
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.PreserveSig | global::System.Runtime.CompilerServices.MethodImplOptions.InternalCall)]
         [global::System.Runtime.InteropServices.DispId(6)]
         bool Show([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.BStr)] string Method);
+    }
+
+    // Event Interface for InstrumentEditorControlEDITMGRLib.InstrumentEditorControlEditMgr
+    [global::System.Runtime.InteropServices.ComImport]
+    [global::System.Runtime.InteropServices.TypeLibType(global::System.Runtime.InteropServices.TypeLibTypeFlags.FHidden)]
+    [global::System.Runtime.InteropServices.InterfaceType(global::System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
+    [global::System.Runtime.InteropServices.Guid("12715AA9-42B4-4D8C-88C4-01AB73BB55BE")]
+    public interface _DInstrumentEditorControlEditMgrEvents
+    {
+    }
+
+    // Managed events of _DInstrumentEditorControlEditMgrEvents, served by its event provider.
+    [global::System.Runtime.InteropServices.ComEventInterface(typeof(_DInstrumentEditorControlEditMgrEvents), typeof(_DInstrumentEditorControlEditMgrEvents_EventProvider))]
+    [global::System.Runtime.InteropServices.TypeLibType(global::System.Runtime.InteropServices.TypeLibTypeFlags.FHidden)]
+    public interface _DInstrumentEditorControlEditMgrEvents_Event
+    {
+    }
+
+    // CoClass Interface for InstrumentEditorControlEDITMGRLib.InstrumentEditorControlEditMgr
+    [global::System.Runtime.InteropServices.ComImport]
+    [global::System.Runtime.InteropServices.CoClass(typeof(InstrumentEditorControlEditMgrClass))]
+    [global::System.Runtime.InteropServices.Guid("7990F63C-D5AF-4F13-94C9-A46B1EDB4F68")]
+    public interface InstrumentEditorControlEditMgr : _DInstrumentEditorControlEditMgr, _DInstrumentEditorControlEditMgrEvents_Event
+    {
     }
 }
