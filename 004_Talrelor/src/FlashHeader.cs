@@ -288,9 +288,13 @@ namespace Talrelor
             bytes.CopyTo(flashheader, index);
             index += bytes.Length;
 
-            bytes = BitConverter.GetBytes((UInt16)prodname.Length);
-            bytes.CopyTo(flashheader, index);
-            index += bytes.Length;
+            // Only the compact layout carries length prefixes.
+            if (!padstringswithnulls)
+            {
+                bytes = BitConverter.GetBytes((UInt16)prodname.Length);
+                bytes.CopyTo(flashheader, index);
+                index += bytes.Length;
+            }
 
             for (int i = 0; i < prodname.Length; ++i)
             {
@@ -299,9 +303,12 @@ namespace Talrelor
                 index++;
             }
 
-            bytes = BitConverter.GetBytes((UInt16)version.Length);
-            bytes.CopyTo(flashheader, index);
-            index += bytes.Length;
+            if (!padstringswithnulls)
+            {
+                bytes = BitConverter.GetBytes((UInt16)version.Length);
+                bytes.CopyTo(flashheader, index);
+                index += bytes.Length;
+            }
 
             for (int i = 0; i < version.Length; ++i)
             {
@@ -309,9 +316,12 @@ namespace Talrelor
                 index++;
             }
 
-            bytes = BitConverter.GetBytes((UInt16)serial.Length);
-            bytes.CopyTo(flashheader, index);
-            index += bytes.Length;
+            if (!padstringswithnulls)
+            {
+                bytes = BitConverter.GetBytes((UInt16)serial.Length);
+                bytes.CopyTo(flashheader, index);
+                index += bytes.Length;
+            }
 
             for (int i = 0; i < serial.Length; ++i)
             {
@@ -348,7 +358,7 @@ namespace Talrelor
 
         public static bool operator ==(FlashHeader lhs, FlashHeader rhs)
         {
-            if (System.Object.Equals(lhs, rhs)) return true;
+            if (System.Object.ReferenceEquals(lhs, rhs)) return true;
             if (System.Object.Equals(lhs, null) || System.Object.Equals(rhs, null)) return false;
             if (true != (lhs.IMGcheckField == rhs.IMGcheckField))
                 return false;
