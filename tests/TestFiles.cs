@@ -118,3 +118,55 @@ sealed class Instrument : IDisposable
         try { process.Kill(); } catch { }
     }
 }
+
+/// <summary>
+/// Runs LoaderUtility's discovery and version decision the way the program does.
+/// </summary>
+static class Discovery
+{
+    public static string WriteConfig(string folder, string instruments = "", string loaders = "", string filteredTypes = "")
+    {
+        string path = Path.Combine(folder, "config-" + Guid.NewGuid().ToString("N") + ".xml");
+        File.WriteAllText(path, string.Format("<?xml version='1.0'?><LoaderConfiguration><Instruments>{0}</Instruments><Loaders>{1}</Loaders><FilteredTypes>{2}</FilteredTypes></LoaderConfiguration>",
+            instruments, loaders, filteredTypes));
+        return path;
+    }
+
+    public static void WaitUntil(Func<bool> condition, int seconds = 30)
+    {
+        DateTime end = DateTime.Now.AddSeconds(seconds);
+        while (!condition())
+        {
+            if (DateTime.Now > end)
+                throw new TimeoutException();
+            Thread.Sleep(50);
+        }
+    }
+
+    /// <summary>
+    /// WDHCPDiscover, then DetectAndProcessInstruments, until both header retrievals finished.
+    /// </summary>
+    public static Talrelor.DALLENOR.LoaderUtility Run(string config, string firmwareFolder, string instrumentList)
+    {
+        Talrelor.DALLENOR.LoaderUtility lu = new Talrelor.DALLENOR.LoaderUtility();
+        lu.ConfigFileName = config;
+        lu.FirmwareSearchPath = firmwareFolder;
+        Talrelor.DALLENOR.LoaderUtility.WDHCPDiscover();
+        // The last discovery result is static: wait for this one's.
+        WaitUntil(() => Talrelor.DALLENOR.LoaderUtility.DiscoveryXml == instrumentList);
+        bool files = false, instruments = false;
+        lu.RetrieveFileFlashHeadersFinished += (s, e) => files = true;
+        lu.RetrieveInstrumentFlashHeadersFinished += (s, e) => instruments = true;
+        lu.DetectAndProcessInstruments();
+        WaitUntil(() => files && instruments);
+        return lu;
+    }
+
+    public static void DeturmineVersions(Talrelor.DALLENOR.LoaderUtility lu)
+    {
+        bool finished = false;
+        lu.DeturmineVersionsFinished += (s, e) => finished = true;
+        lu.DeturmineVersions();
+        WaitUntil(() => finished);
+    }
+}

@@ -1235,7 +1235,8 @@ namespace Talrelor.DALLENOR
                     if (ver1 < ver2)
                     {
                       info.FileFlashHeaders.Remove(foundKey);         // The higher ver[version replaces
-                      info.FileFlashHeaders.Add(key, fh);             // Add the higher version
+                      if (!info.FileFlashHeaders.ContainsKey(key))
+                        info.FileFlashHeaders.Add(key, fh);           // Add the higher version
                     }
                     else if (ver1 > ver2)
                     {
@@ -1244,9 +1245,10 @@ namespace Talrelor.DALLENOR
                     else
                     { // Versions are the same lets take look at the CRCs...
                       // When the version is equal but the check field differs, the file is added
-                      // without a ContainsKey test, unlike the old-instrument branch above.
+                      // once, as in the old-instrument branch above.
                       if (info.FileFlashHeaders[foundKey].IMGcheckField != fh.IMGcheckField)
-                        info.FileFlashHeaders.Add(key, fh);
+                        if (!info.FileFlashHeaders.ContainsKey(key))
+                          info.FileFlashHeaders.Add(key, fh);
                     }
                   }
                 }
