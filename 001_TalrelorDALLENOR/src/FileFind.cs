@@ -44,21 +44,14 @@ namespace Talrelor.DALLENOR
                 // Get all the files in those directories.
                 foreach (string directory in dirs)
                 {
-                    // This reads one level only; deeper levels come from the recursive call below.
-                    string [] files = Directory.GetFiles(directory, searchPattern);
-
-                    foreach(string file in files)
-                    {
-                        fileList.Add(file);
-                    }
-                    // The return value is ignored because the call adds into the same fileList.
+                    // The return value is ignored because the call adds each subfolder's files,
+                    // and its subfolders', into the same fileList.
                     FindFiles(directory, searchPattern);
                     if (directory.Length == 0)
                         return null;
                 }
 
                 // Look in the root folder too.
-                if (dirs.Length == 0)
                 {
                     string[] files = Directory.GetFiles(path, searchPattern);
                     foreach (string file in files)

@@ -83,12 +83,12 @@ namespace Talrelor.DALLENOR
                 // Instruments with any other loader type are left out of the list.
                 if (li.LoaderType == "ElleRel")
                 {
-                    // Subitems follow column order: ID, IP, MAC. The Version column gets no
-                    // subitem and stays blank.
+                    // Subitems follow column order: ID, IP, MAC, Version.
                     ListViewItem item = new ListViewItem(new string[] {
                                     li.WDHCPInstrumentInfo.InstrumentID,
                                     li.IPAddress,
-                                    LoaderUtility.GetMACAddress(li.IPAddress).ToUpper()});
+                                    LoaderUtility.GetMACAddress(li.IPAddress).ToUpper(),
+                                    li.WDHCPInstrumentInfo.InstrumentVersion});
                     // The Tag is the lookup key that the selection handler uses on LoadingInfos,
                     // so it must stay equal to that entry's key in the dictionary.
                     item.Tag = li.IPAddress;
@@ -135,6 +135,20 @@ namespace Talrelor.DALLENOR
         {
             string filePath = (string)lb_SFTFiles.SelectedItem;
             updateFlashHeaderInfo2(loaderUtility.FileFlashHeaders[filePath]);
+        }
+
+        private void button1_Click(object sender, EventArgs e)
+        {
+            using (OpenFileDialog dialog = new OpenFileDialog())
+            {
+                dialog.Filter = "SFT Files (*.sft)|*.sft";
+                dialog.Title = AutoLoaderResource.Dialog_Open_Caption;
+                if (dialog.ShowDialog(this) == DialogResult.OK && !lb_SFTFiles.Items.Contains(dialog.FileName))
+                {
+                    loaderUtility.FileFlashHeaders[dialog.FileName] = new Talrelor.FlashHeader(dialog.FileName);
+                    lb_SFTFiles.SelectedIndex = lb_SFTFiles.Items.Add(dialog.FileName);
+                }
+            }
         }
 
         /// <summary>
@@ -734,6 +748,7 @@ namespace Talrelor.DALLENOR
             this.button1.TabIndex = 3;
             this.button1.Text = "Add SFT File";
             this.button1.UseVisualStyleBackColor = true;
+            this.button1.Click += new System.EventHandler(this.button1_Click);
             // 
             // HeaderInformationForm
             // 
