@@ -52,12 +52,10 @@ namespace Talrelor.DALLENOR
                 }
 
                 // Look in the root folder too.
+                string[] files = Directory.GetFiles(path, searchPattern);
+                foreach (string file in files)
                 {
-                    string[] files = Directory.GetFiles(path, searchPattern);
-                    foreach (string file in files)
-                    {
-                        fileList.Add(file);
-                    }
+                    fileList.Add(file);
                 }
             }
             catch (System.Exception)
