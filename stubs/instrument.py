@@ -94,6 +94,7 @@ class Instrument(BaseHTTPRequestHandler):
                                           cls.held_header['Version'].decode('latin-1')), flush=True)
         elif command == BOOT_RECORD:
             cls.image_bytes += len(data)
+            print('BOOT_RECORD: %d bytes' % len(data), flush=True)
         elif command == BOOT_FINISH:
             if cls.held_header is not None:
                 cls.header, cls.held_header = cls.held_header, None
