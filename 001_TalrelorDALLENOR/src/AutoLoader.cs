@@ -53,8 +53,7 @@ namespace Talrelor.DALLENOR
                 string installed = info.InstrumentFlashHeader != null ? info.InstrumentFlashHeader.Version : info.WDHCPInstrumentInfo.InstrumentVersion;
                 Console.WriteLine("{0}  {1}  {2}  {3}  {4}", info.IPAddress, info.WDHCPInstrumentInfo.InstrumentShortName, installed, info.SelectedFilePath, status);
 
-                LoaderUtility.InstrumentLoadingInfo changed = info;
-                info.StateChanged += delegate { Console.WriteLine("{0}  {1}", changed.IPAddress, StateText(changed.State)); };
+                info.StateChanged += delegate { Console.WriteLine("{0}  {1}", info.IPAddress, StateText(info.State)); };
             }
 
             Console.WriteLine(AutoLoaderResource.Info_FirmwareLoading);

@@ -182,7 +182,7 @@ static long http(const char *address, const char *request, size_t request_size, 
     start += 4;
     length = (long)(reply + got - start);
     if ((size_t)length > body_size) length = (long)body_size;
-    memcpy(body, start, (size_t)length);
+    if (body) memcpy(body, start, (size_t)length);
     return length;
 }
 
@@ -206,7 +206,7 @@ static int send_command(const char *address, int command, const unsigned char *d
     for (size_t i = 0; i < length - 2; ++i)
         sum += frame[i];
     put16(frame + length - 2, sum & 0xFFFF);
-    got = http(address, request, head + length, (unsigned char *)request, 0);
+    got = http(address, request, head + length, NULL, 0);
     free(request);
     if (got < 0) return 0;
     /* InstrumentCommunications waits a second after every command but a boot record. */
