@@ -33,6 +33,25 @@ public class DiscoveryTests
     }
 
     [Fact]
+    public void DiscoveryGoesOnWithAConfigurationThatDoesNotExist()
+    {
+        string folder = TestFiles.NewFolder();
+        string pump = Nobody();
+        string list = TestFiles.WriteInstrumentList(folder, new[] { pump, "PUMP", "P1", "1.0" });
+        bool discovered = false, headers = false;
+        LoaderUtility lu = new LoaderUtility();
+        lu.DiscoveryFinished += (s, e) => discovered = true;
+        lu.RetrieveInstrumentFlashHeadersFinished += (s, e) => headers = true;
+        lu.ConfigFileName = Path.Combine(folder, "no-such-config.xml");
+        LoaderUtility.WDHCPDiscover();
+        Discovery.WaitUntil(() => LoaderUtility.DiscoveryXml == list);
+        lu.DetectAndProcessInstruments();
+        Discovery.WaitUntil(() => discovered && headers);
+
+        Assert.True(lu.LoadingInfos.ContainsKey(pump));
+    }
+
+    [Fact]
     public void FilesOfTheFolderAndItsSubfoldersAreRead()
     {
         string folder = TestFiles.NewFolder();
@@ -173,13 +192,16 @@ public class VersionRuleTests
     {
         LoaderUtility.InstrumentLoadingInfo info = new LoaderUtility.InstrumentLoadingInfo();
         info.InstrumentFlashHeader = Runs("Pump", "1.0", 0x1203, 5);
-
-        Assert.False(info.SelectFilePath(File("Pump", "2.0", 0x1303, 5), true));
-        Assert.False(info.SelectFilePath(File("Pump", "2.0", 0x1203, 6), true));
-        Assert.False(info.SelectFilePath(File("Pump", "2.0", 0x1204, 5), true));
-        Assert.False(info.IsFilePathSelected);
+        info.ILoaderInfo = new ElleRel();
         string fits = File("Pump", "2.0", 0x1202, 5);
         Assert.True(info.SelectFilePath(fits, true));
+
+        // Another personality, another product, a higher CPUID: each leaves the loader on the selected file.
+        foreach (string rejected in new[] { File("Pump", "2.0", 0x1303, 5), File("Pump", "2.0", 0x1203, 6), File("Pump", "2.0", 0x1204, 5) })
+        {
+            Assert.False(info.SelectFilePath(rejected, true));
+            Assert.Equal(fits, info.ILoaderInfo.FilePath);
+        }
         Assert.Equal(fits, info.SelectedFilePath);
     }
 }

@@ -358,6 +358,9 @@ namespace Talrelor.DALLENOR
           else
           {
             _ConfigFileName = string.Empty;
+            // A missing file leaves the lookups empty and releases the readers' wait.
+            if (!File.Exists(value))
+              configInitialized = true;
           }
         }
         catch
@@ -1591,18 +1594,16 @@ namespace Talrelor.DALLENOR
               if (LoaderType == "ElleRel")
               {
                 // Old instruments skip the ProductID check but still need PersonalityID to match
-                // and the file CPUID to be no higher than the instrument's.
-                if (InstrumentFlashHeader.PersonalityID != FileFlashHeaders[filepath].PersonalityID)
-                  return false;
-
-                if (!LoaderUtility.IsOldInstrument(InstrumentFlashHeader))
+                // and the file CPUID to be no higher than the instrument's. A rejected file
+                // points the loader back at the previously selected path.
+                if (InstrumentFlashHeader.PersonalityID != FileFlashHeaders[filepath].PersonalityID
+                  || (!LoaderUtility.IsOldInstrument(InstrumentFlashHeader) && InstrumentFlashHeader.ProductID != FileFlashHeaders[filepath].ProductID)
+                  || InstrumentFlashHeader.CPUID < FileFlashHeaders[filepath].CPUID)
                 {
-                  if (InstrumentFlashHeader.ProductID != FileFlashHeaders[filepath].ProductID)
-                    return false;
-                }
-
-                if (InstrumentFlashHeader.CPUID < FileFlashHeaders[filepath].CPUID)
+                  if (ILoaderInfo != null)
+                    ILoaderInfo.FilePath = _SelectedFilePath;
                   return false;
+                }
               }
             }
           }
