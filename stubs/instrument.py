@@ -10,6 +10,7 @@ PUT /Upload takes one frame: command (UInt16), total length (UInt16), data, chec
 """
 import struct
 import sys
+import time
 from http.server import BaseHTTPRequestHandler, HTTPServer
 
 GET_INFO, BOOT_HEADER, BOOT_RECORD, BOOT_FINISH = 0x06, 0x0D, 0x21, 0x24
@@ -56,7 +57,7 @@ def frame(command, data=b''):
 
 
 class Instrument(BaseHTTPRequestHandler):
-    wbufsize = 1 << 16  # headers and body leave in one write
+    wbufsize = 1 << 16  # headers leave with the first piece of the body
     header = None
     held_header = None
     image_bytes = 0
@@ -69,7 +70,13 @@ class Instrument(BaseHTTPRequestHandler):
         self.send_response(status)
         self.send_header('Content-Length', str(len(body)))
         self.end_headers()
-        self.wfile.write(body)
+        # A body leaves in two pieces, as the network often delivers a few hundred bytes.
+        half = len(body) // 2
+        if half:
+            self.wfile.write(body[:half])
+            self.wfile.flush()
+            time.sleep(0.05)
+        self.wfile.write(body[half:])
 
     def do_PUT(self):
         body = self.rfile.read(int(self.headers.get('Content-Length', 0)))

@@ -293,10 +293,13 @@ namespace Talrelor
                         {
                             Stream stream = response.GetResponseStream();
                             byte[] buffer = new byte[284];
-                            int bytesread = stream.Read(buffer, 0, buffer.Length);
+                            // The body may arrive in several pieces, so reading goes on until it ends.
+                            int bytesread = 0, read;
+                            while (bytesread < buffer.Length && (read = stream.Read(buffer, bytesread, buffer.Length - bytesread)) > 0)
+                                bytesread += read;
                             // Drops the 4-byte command and length header and the 2-byte checksum.
-                            // A read of fewer than 6 bytes gives a negative size, which throws and
-                            // makes the call return false.
+                            // A read of fewer than 6 bytes gives a negative size, which throws into
+                            // the catch below.
                             outBytes = new byte[bytesread - 6];
                             for (int i = 0; i < outBytes.Length; ++i)
                             {
@@ -313,17 +316,21 @@ namespace Talrelor
                 }
                 catch (Exception)
                 {
+                    // Past a successful PUT, only the response can fail: a command that ignores
+                    // its response still counts as sent.
                     outBytes = null;
-                    return false;
+                    return command.IgnoreResponse;
                 }
                 finally
                 {
                     // Runs on every path after a successful wait, including the returns inside the
                     // try.
                     nicmutex.ReleaseMutex();
+                    nicmutex.Close();
                 }
             }
 
+            nicmutex.Close();
             outBytes = null;
             return false;
         }
