@@ -26,7 +26,11 @@ namespace Talrelor.DALLENOR
 
         public static String GetHeaderXML(String location)
         { 
-            return Marshal.PtrToStringBSTR(interGetHeaderXML(location));
+            // The returned BSTR is the caller's to free.
+            System.IntPtr bstr = interGetHeaderXML(location);
+            String xml = Marshal.PtrToStringBSTR(bstr);
+            Marshal.FreeBSTR(bstr);
+            return xml;
         }
 
         public static String GetStatusXML()
@@ -35,7 +39,10 @@ namespace Talrelor.DALLENOR
             // LoadingStatus document rather than an exception, so callers always get XML to parse.
             try 
             {
-                return Marshal.PtrToStringBSTR(interGetStatusXML()); 
+                System.IntPtr bstr = interGetStatusXML();
+                String xml = Marshal.PtrToStringBSTR(bstr);
+                Marshal.FreeBSTR(bstr);
+                return xml;
             }
             catch
             {
