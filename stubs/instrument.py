@@ -3,10 +3,12 @@
 InstrumentCommunications sends, for one instrument whose flash header is read from a firmware
 file and whose serial number is given.
 
-    python3 stubs/instrument.py PORT SFTFILE SERIAL
+    python3 stubs/instrument.py PORT SFTFILE SERIAL [POWERCYCLESECONDS]
 
 PUT /Upload takes one frame: command (UInt16), total length (UInt16), data, checksum (UInt16, the
 16-bit sum of all bytes before it), little-endian. GET /Respond answers the last command.
+With POWERCYCLESECONDS, a load through the boot loader (START_BOOTLOADER to BOOT_FINISH) leaves the
+unit answering nothing until its power is cycled, which here happens that many seconds later.
 """
 import struct
 import sys
@@ -62,6 +64,9 @@ class Instrument(BaseHTTPRequestHandler):
     held_header = None
     image_bytes = 0
     last_command = None
+    power_cycle_seconds = 0
+    in_boot_loader = False
+    down_until = 0
 
     def log_message(self, format, *args):
         pass
@@ -80,6 +85,8 @@ class Instrument(BaseHTTPRequestHandler):
 
     def do_PUT(self):
         body = self.rfile.read(int(self.headers.get('Content-Length', 0)))
+        if time.time() < self.down_until:
+            return self.answer(503)
         if self.path != '/Upload' or len(body) < 6:
             return self.answer(400)
         command, length = struct.unpack_from('<HH', body, 0)
@@ -95,6 +102,7 @@ class Instrument(BaseHTTPRequestHandler):
         elif command == START_BOOTLOADER:
             print('START_BOOTLOADER', flush=True)
             cls.image_bytes = 0
+            cls.in_boot_loader = True
         elif command == BOOT_HEADER:
             cls.held_header = read_compact(data)
             print('BOOT_HEADER: %s %s' % (cls.held_header['ProdName'].decode('latin-1'),
@@ -107,6 +115,10 @@ class Instrument(BaseHTTPRequestHandler):
                 cls.header, cls.held_header = cls.held_header, None
             print('BOOT_FINISH: %d image bytes, now %s' % (cls.image_bytes, cls.header['Version'].decode('latin-1')), flush=True)
             cls.image_bytes = 0
+            if cls.in_boot_loader and cls.power_cycle_seconds:
+                print('waits for a power cycle', flush=True)
+                cls.down_until = time.time() + cls.power_cycle_seconds
+            cls.in_boot_loader = False
         else:
             print('refused command 0x%02X' % command, flush=True)
             return self.answer(400)
@@ -114,6 +126,8 @@ class Instrument(BaseHTTPRequestHandler):
         self.answer(200)
 
     def do_GET(self):
+        if time.time() < self.down_until:
+            return self.answer(503)
         if self.path != '/Respond' or self.last_command is None:
             return self.answer(400)
         data = write_compact(self.header) if self.last_command == GET_INFO else b''
@@ -125,6 +139,7 @@ def main():
     with open(sftfile, 'rb') as f:
         Instrument.header = read_fixed(f.read(284))
     Instrument.header['SerialNumber'] = serial.encode('latin-1')
+    Instrument.power_cycle_seconds = float(sys.argv[4]) if len(sys.argv) > 4 else 0
     server = HTTPServer(('127.0.0.1', port), Instrument)
     print('instrument %s %s on 127.0.0.1:%d' % (Instrument.header['ProdName'].decode('latin-1'),
                                                 Instrument.header['Version'].decode('latin-1'), port), flush=True)

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using Talrelor;
@@ -45,7 +46,8 @@ public class ElleRelTests
         string running = TestFiles.WriteSft(Path.Combine(folder, "old.sft"), "Pump", "1.0", 0x1203, 0x1205);
         string file = TestFiles.WriteSft(Path.Combine(folder, "new.sft"), "Pump", "2.0", 0x1203, 0x1205, 0xAB12, imageBytes: 400000);
         string otherProduct = TestFiles.WriteSft(Path.Combine(folder, "other.sft"), "Pump", "2.0", 0x1203, 0x1206);
-        using (Instrument instrument = new Instrument(running, "SN7"))
+        // After the load the instrument waits 8 s for its power to be cycled.
+        using (Instrument instrument = new Instrument(running, "SN7", 8))
         {
             ElleRel loader = new ElleRel();
             loader.IPAddress = instrument.Address;
@@ -67,15 +69,19 @@ public class ElleRelTests
             Assert.Equal(LoadingState.Prepared, loader.State);
 
             int percentChanges = 0;
+            List<LoadingState> states = new List<LoadingState>();
             loader.PercentChanged += (s, e) => Interlocked.Increment(ref percentChanges);
+            loader.StateChanged += (s, e) => { lock (states) states.Add(loader.State); };
             loader.Start();
 
             Assert.Equal(LoadingState.Completed, loader.State);
+            Assert.Equal(new List<LoadingState> { LoadingState.Loading, LoadingState.CyclePower, LoadingState.Completed }, states);
             Assert.True(percentChanges > 0);
             Assert.Equal("2.0", new InstrumentCommunications().GetFlashHeader(instrument.Address).Version);
 
             loader.SerialNumber = "SN8";
             Assert.Equal("SN8", new InstrumentCommunications().GetFlashHeader(instrument.Address).SerialNumber);
+            Assert.Equal("SN8", loader.SerialNumber);
         }
         ElleRel offline = new ElleRel();
         offline.IPAddress = "127.0.0.1:" + TestFiles.FreePort();

@@ -91,11 +91,11 @@ sealed class Instrument : IDisposable
     readonly List<string> lines = new List<string>();
     public readonly string Address;
 
-    public Instrument(string sftFile, string serial)
+    public Instrument(string sftFile, string serial, int powerCycleSeconds = 0)
     {
         Address = "127.0.0.1:" + TestFiles.FreePort();
         ProcessStartInfo start = new ProcessStartInfo("python3",
-            string.Format("\"{0}\" {1} \"{2}\" {3}", Path.Combine(TestFiles.StandInsFolder, "instrument.py"), Address.Split(':')[1], sftFile, serial));
+            string.Format("\"{0}\" {1} \"{2}\" {3} {4}", Path.Combine(TestFiles.StandInsFolder, "instrument.py"), Address.Split(':')[1], sftFile, serial, powerCycleSeconds));
         start.UseShellExecute = false;
         start.RedirectStandardOutput = true;
         process = Process.Start(start);

@@ -37,7 +37,7 @@ typedef struct {
 
 typedef struct {
     char address[256];
-    int error, completed;
+    int error, completed, cycle_power;
     long sent, total;
 } status_t;
 
@@ -295,9 +295,9 @@ uint16_t *GetStatusXML(void)
     pthread_mutex_lock(&status_lock);
     for (int i = 0; i < status_count; ++i)
         sprintf(xml + strlen(xml),
-                "<Load><IPAddress>%s</IPAddress><Error>%d</Error><Completed>%d</Completed><CyclePower>0</CyclePower>"
+                "<Load><IPAddress>%s</IPAddress><Error>%d</Error><Completed>%d</Completed><CyclePower>%d</CyclePower>"
                 "<BytesSent>%ld</BytesSent><TotalBytes>%ld</TotalBytes></Load>",
-                statuses[i].address, statuses[i].error, statuses[i].completed, statuses[i].sent, statuses[i].total);
+                statuses[i].address, statuses[i].error, statuses[i].completed, statuses[i].cycle_power, statuses[i].sent, statuses[i].total);
     pthread_mutex_unlock(&status_lock);
     strcat(xml, "</LoadingStatus>");
     result = to_bstr(xml);
@@ -310,11 +310,12 @@ typedef struct {
     int slot;
 } load_t;
 
-static void set_status(int slot, int error, int completed, long sent)
+static void set_status(int slot, int error, int completed, int cycle_power, long sent)
 {
     pthread_mutex_lock(&status_lock);
     statuses[slot].error = error;
     statuses[slot].completed = completed;
+    statuses[slot].cycle_power = cycle_power;
     statuses[slot].sent = sent;
     pthread_mutex_unlock(&status_lock);
 }
@@ -326,7 +327,7 @@ static void *load_thread(void *arg)
     header_t file_header, instrument;
     long sent = 0;
     size_t n;
-    int ok = 0;
+    int ok = 0, tries = 0;
     FILE *f = fopen(load->file, "rb");
     if (f && fread(fixed, 1, sizeof fixed, f) == sizeof fixed && instrument_header(load->address, &instrument)) {
         read_fixed(fixed, &file_header);
@@ -334,12 +335,17 @@ static void *load_thread(void *arg)
         ok = send_command(load->address, START_BOOTLOADER, NULL, 0, NULL, NULL) && send_header(load->address, &file_header);
         while (ok && (n = fread(record, 1, sizeof record, f)) > 0) {
             ok = send_command(load->address, BOOT_RECORD, record, n, NULL, NULL);
-            set_status(load->slot, 0, 0, sent += ok ? (long)n : 0);
+            set_status(load->slot, 0, 0, 0, sent += ok ? (long)n : 0);
         }
         ok = ok && send_command(load->address, BOOT_FINISH, NULL, 0, NULL, NULL);
+        /* A unit that answers nothing after the load waits for its power to be cycled, for a minute at most. */
+        while (ok && !instrument_header(load->address, &instrument) && (ok = ++tries < 60)) {
+            set_status(load->slot, 0, 0, 1, sent);
+            sleep(1);
+        }
     }
     if (f) fclose(f);
-    set_status(load->slot, !ok, ok, sent);
+    set_status(load->slot, !ok, ok, 0, sent);
     free(load->file);
     free(load->address);
     free(load);

@@ -259,6 +259,8 @@ namespace Talrelor.DALLENOR
 			}
 			set{
 				FirmwareLoader.SetSerialNumber(_IPAddress, value);
+				// The next read asks the instrument again.
+				_SerialNumber = "";
 			}
 		}
 
@@ -278,17 +280,19 @@ namespace Talrelor.DALLENOR
 					monitorThread.Start();
 
 					// Blocks the caller until the monitor thread or Stop moves the state off
-					// Running. It checks every 5 s.
-					while (_State == LoadingState.Running)
+					// Running and CyclePower, during which the load goes on. It checks every 5 s.
+					while (_State == LoadingState.Running || _State == LoadingState.CyclePower)
 						System.Threading.Thread.Sleep(5*1000);
 				}
 				finally
 				{
 					mutex.ReleaseMutex();
+					mutex.Close();
 				}
 			}
 			else
 			{
+				mutex.Close();
 				_State = LoadingState.Failed;
 			}
 		}
@@ -332,7 +336,9 @@ namespace Talrelor.DALLENOR
 		
 		public void Stop()
 		{
-			monitorThread.Abort();
+			// Before Start has made the monitor thread there is none to abort.
+			if (monitorThread != null)
+				monitorThread.Abort();
 			_State = LoadingState.Failed;
 			_ErrorType = LoaderErrorType.Abort;
 		}
