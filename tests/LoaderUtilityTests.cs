@@ -33,22 +33,26 @@ public class DiscoveryTests
     }
 
     [Fact]
-    public void DiscoveryGoesOnWithAConfigurationThatDoesNotExist()
+    public void DiscoveryGoesOnWithAConfigurationThatDoesNotExistOrIsNotSet()
     {
         string folder = TestFiles.NewFolder();
         string pump = Nobody();
         string list = TestFiles.WriteInstrumentList(folder, new[] { pump, "PUMP", "P1", "1.0" });
-        bool discovered = false, headers = false;
-        LoaderUtility lu = new LoaderUtility();
-        lu.DiscoveryFinished += (s, e) => discovered = true;
-        lu.RetrieveInstrumentFlashHeadersFinished += (s, e) => headers = true;
-        lu.ConfigFileName = Path.Combine(folder, "no-such-config.xml");
-        LoaderUtility.WDHCPDiscover();
-        Discovery.WaitUntil(() => LoaderUtility.DiscoveryXml == list);
-        lu.DetectAndProcessInstruments();
-        Discovery.WaitUntil(() => discovered && headers);
+        foreach (string config in new[] { Path.Combine(folder, "no-such-config.xml"), null })
+        {
+            bool discovered = false, headers = false;
+            LoaderUtility lu = new LoaderUtility();
+            lu.DiscoveryFinished += (s, e) => discovered = true;
+            lu.RetrieveInstrumentFlashHeadersFinished += (s, e) => headers = true;
+            if (config != null)
+                lu.ConfigFileName = config;
+            LoaderUtility.WDHCPDiscover();
+            Discovery.WaitUntil(() => LoaderUtility.DiscoveryXml == list);
+            lu.DetectAndProcessInstruments();
+            Discovery.WaitUntil(() => discovered && headers);
 
-        Assert.True(lu.LoadingInfos.ContainsKey(pump));
+            Assert.True(lu.LoadingInfos.ContainsKey(pump));
+        }
     }
 
     [Fact]
@@ -108,17 +112,25 @@ public class DiscoveryTests
         string fw = Path.Combine(folder, "fw");
         string pinned = TestFiles.WriteSft(Path.Combine(fw, "pinned.sft"), "Pump", "2.0", 0x1203, 5);
         string config = Discovery.WriteConfig(folder,
-            "<ACE_HPLC><LoaderType>Custom</LoaderType><DefaultFileName>pinned.sft</DefaultFileName></ACE_HPLC>",
-            "<Custom><LoaderModule>" + typeof(ElleRel).Assembly.Location + "</LoaderModule><Class>Talrelor.DALLENOR.ElleRel</Class></Custom>");
+            "<ACE_HPLC><LoaderType>Custom</LoaderType><DefaultFileName>pinned.sft</DefaultFileName></ACE_HPLC>"
+                + "<BARE><LoaderType>Custom</LoaderType></BARE><LOST><LoaderType>Gone</LoaderType><DefaultFileName>pinned.sft</DefaultFileName></LOST>",
+            "<Custom><LoaderModule>" + typeof(ElleRel).Assembly.Location + "</LoaderModule><Class>Talrelor.DALLENOR.ElleRel</Class></Custom>"
+                + "<Gone><LoaderModule>" + Path.Combine(folder, "Gone.dll") + "</LoaderModule><Class>Gone.Loader</Class></Gone>");
         using (Instrument instrument = new Instrument(TestFiles.WriteSft(Path.Combine(folder, "runs.sft"), "Pump", "1.0", 0x1203, 5), "C1"))
         {
-            string list = TestFiles.WriteInstrumentList(folder, new[] { instrument.Address, "ACE/HPLC", "C1", "1.0" });
+            // A type without a default file, and a loader type whose module is missing.
+            string bare = Nobody(), lost = Nobody();
+            string list = TestFiles.WriteInstrumentList(folder, new[] { bare, "BARE", "B1", "1.0" },
+                new[] { lost, "LOST", "L1", "1.0" }, new[] { instrument.Address, "ACE/HPLC", "C1", "1.0" });
             LoaderUtility lu = Discovery.Run(config, fw, list);
             LoaderUtility.InstrumentLoadingInfo info = lu.LoadingInfos[instrument.Address];
 
             Assert.Equal("Custom", info.LoaderType);
             Assert.Equal(pinned, info.SelectedFilePath);
             Assert.Null(info.InstrumentFlashHeader);
+            Assert.False(lu.LoadingInfos[bare].IsFilePathSelected);
+            Assert.Equal(bare, lu.LoadingInfos[bare].ILoaderInfo.IPAddress);
+            Assert.Null(lu.LoadingInfos[lost].ILoaderInfo);
 
             Discovery.DeturmineVersions(lu);
 

@@ -56,7 +56,10 @@ namespace Talrelor.DALLENOR
     /// Internal copy of absolute path to Instrument Loader/Updater configuration XML Document.
     /// </summary>
     private string _ConfigFileName = string.Empty;
-    private bool configInitialized = false;
+    /// <summary>
+    /// False only while a configuration file queued by ConfigFileName is being parsed.
+    /// </summary>
+    private bool configInitialized = true;
     /// <summary>
     /// Internal copy of absolute path to the APCS Directory.
     /// </summary>
@@ -353,14 +356,12 @@ namespace Talrelor.DALLENOR
             _ConfigFileName = value;
             // Parsing runs on a pool thread. Readers must wait on configInitialized before using
             // the lookup tables.
+            configInitialized = false;
             ThreadPool.QueueUserWorkItem(initializeConfig, _ConfigFileName);
           }
           else
           {
             _ConfigFileName = string.Empty;
-            // A missing file leaves the lookups empty and releases the readers' wait.
-            if (!File.Exists(value))
-              configInitialized = true;
           }
         }
         catch
@@ -933,8 +934,8 @@ namespace Talrelor.DALLENOR
     private void filterDHCPXml(XmlDocument dhcpXml)
     {
       // Waits for initializeConfig to set configInitialized. That flag is set in a finally block,
-      // so a missing or broken configuration file still releases this wait, just with an empty
-      // filter list.
+      // so a broken configuration file still releases this wait, just with an empty filter list,
+      // and a missing or unset one never holds it.
       while (!configInitialized)
       {// Wait until the XML configuration has been initialized
         System.Threading.Thread.Sleep(50);
@@ -1026,11 +1027,12 @@ namespace Talrelor.DALLENOR
           }
           else // Custom!
           {
-            // Custom loaders take their file only from the DefaultFileName config entry. If the
-            // type has no entry, the indexer throws and the rest of this loop is abandoned.
-            string fwName = Path.Combine(FirmwareSearchPath, firmwareFileNameLookup[instrName]);
-            _LoadingInfos[ip].SelectFilePath(fwName, false);
-            _LoadingInfos[ip].ILoaderInfo.IPAddress = ip;
+            // Custom loaders take their file only from the DefaultFileName config entry. A type
+            // without an entry gets no file, and a loader type whose module did not load no loader.
+            if (firmwareFileNameLookup.ContainsKey(instrName))
+              _LoadingInfos[ip].SelectFilePath(Path.Combine(FirmwareSearchPath, firmwareFileNameLookup[instrName]), false);
+            if (_LoadingInfos[ip].ILoaderInfo != null)
+              _LoadingInfos[ip].ILoaderInfo.IPAddress = ip;
           }
         }
       }
@@ -1119,7 +1121,7 @@ namespace Talrelor.DALLENOR
                 // A newer instrument also needs ProductID to match.
                 if (fho.CPUID >= override_fh.CPUID || isBootLoader)
                 {
-                  info.FileFlashHeaders.Add(path, override_fh);
+                  info.FileFlashHeaders[path] = override_fh;
                 }
               }
               else
@@ -1128,7 +1130,7 @@ namespace Talrelor.DALLENOR
                 {
                   if (fho.ProductID == override_fh.ProductID)
                   {
-                    info.FileFlashHeaders.Add(path, override_fh);
+                    info.FileFlashHeaders[path] = override_fh;
                   }
                 }
               }
