@@ -27,8 +27,8 @@ namespace Talrelor.DALLENOR
         /// <returns>The collection of files that were found.</returns>
         public StringCollection FindFiles(string path,  string searchPattern)
         {
-            // Any exception, such as a denied folder, ends the search, and the files gathered so
-            // far are returned.
+            // Any exception, such as a denied folder, ends the search of this folder only: each
+            // subfolder is searched by a call of its own, and the caller goes on with the next one.
             try
             {
                 // No separator is inserted here, so path must end with one for an exact file name
