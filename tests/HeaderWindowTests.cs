@@ -20,6 +20,9 @@ public class HeaderWindowTests
         info.WDHCPInstrumentInfo.InstrumentVersion = "1.0";
         info.InstrumentFlashHeader = FlashHeader.Create(TestFiles.WriteSft(Path.Combine(folder, "runs", "p.sft"), "Pump", "1.0", 0x1203, 5));
         lu.LoadingInfos.Add("127.0.0.1:1", info);
+        LoaderUtility.InstrumentLoadingInfo silent = new LoaderUtility.InstrumentLoadingInfo();
+        silent.WDHCPInstrumentInfo.IPAddress = "127.0.0.1:2";
+        lu.LoadingInfos.Add("127.0.0.1:2", silent);
         lu.FileFlashHeaders.Add(first, FlashHeader.Create(first));
         lu.FileFlashHeaders.Add(second, FlashHeader.Create(second));
 
@@ -38,6 +41,10 @@ public class HeaderWindowTests
             Assert.Equal("Detector", Label(form, "lbl_ProdNameValue2"));
             Assert.Equal("7", Label(form, "lbl_ProdIDValue2"));
             Assert.Equal("Pump", Label(form, "lbl_ProdNameValue"));
+
+            // An instrument that did not answer shows an empty header.
+            instruments.Items[1].Selected = true;
+            Assert.Equal("", Label(form, "lbl_ProdNameValue"));
         }
     }
 

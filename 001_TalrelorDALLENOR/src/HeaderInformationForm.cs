@@ -126,8 +126,9 @@ namespace Talrelor.DALLENOR
             if (e.IsSelected)
             {
                 // A failed lookup here would throw inside a UI event, so only tags set from
-                // entries in the same dictionary should reach this line.
-                updateFlashHeaderInfo(loaderUtility.LoadingInfos[(string)(e.Item.Tag)].InstrumentFlashHeader);
+                // entries in the same dictionary should reach this line. An instrument that did
+                // not answer has no header and shows an empty one.
+                updateFlashHeaderInfo(loaderUtility.LoadingInfos[(string)(e.Item.Tag)].InstrumentFlashHeader ?? new Talrelor.FlashHeader());
             }
         }
 
