@@ -1,5 +1,5 @@
 /*
- * Stand-in for the native FirmwareLoader.dll that 004_Talrelor/src/DALLENOR/FirmwareLoader.cs
+ * Stand-in for the native FirmwareLoader.dll that Talrelor/src/DALLENOR/FirmwareLoader.cs
  * imports (outside code that can't be had). Built with gcc into an ELF shared library named
  * FirmwareLoader.dll beside Talrelor.dll. It reads flash headers from files and from instruments,
  * and loads firmware files into instruments, speaking the same command frames over HTTP as
