@@ -30,7 +30,6 @@ namespace Talrelor
 			private int _Command = 0;
 			private bool _ExpectResponse = true;
 			private bool _IgnoreResponse = false;
-			private long _Length = 6L;
             private const long ADDITIONAL_SIZE = 6L;
 			public byte[] CommandBytes
 			{
@@ -110,7 +109,7 @@ namespace Talrelor
              try
             {
                 CPU2000Command command = new CPU2000Command();
-                command.Command = 40;
+                command.Command = LOADCMDS.VISUAL_IDENTIFY_ON;
                 command.ExpectResponse = true;
                 command.IgnoreResponse = true;
                 command.DataBytes = BitConverter.GetBytes(timeout);
@@ -137,7 +136,7 @@ namespace Talrelor
             try
             {
                 CPU2000Command command = new CPU2000Command();
-                command.Command = 6;
+                command.Command = LOADCMDS.GET_INFO;
                 command.ExpectResponse = true;
                 command.IgnoreResponse = false;
                 byte[] outbytes;
@@ -160,7 +159,7 @@ namespace Talrelor
             try
             {
                 CPU2000Command command = new CPU2000Command();
-                command.Command = 0xFE;
+                command.Command = LOADCMDS.START_BOOTLOADER;
                 command.ExpectResponse = false;
                 command.IgnoreResponse = false;
                 byte[] outbytes;
@@ -180,7 +179,7 @@ namespace Talrelor
             try
             {
                 CPU2000Command command = new CPU2000Command();
-                command.Command = 0x0d;
+                command.Command = LOADCMDS.BOOTLOADER.BOOT_HEADER;
                 command.ExpectResponse = true;
                 command.IgnoreResponse = false;
                 // The header travels in the compact layout.
@@ -202,7 +201,7 @@ namespace Talrelor
             try
             {
                 CPU2000Command command = new CPU2000Command();
-                command.Command = 0x21;
+                command.Command = LOADCMDS.BOOTLOADER.BOOT_RECORD;
                 command.ExpectResponse = false;
                 command.IgnoreResponse = false;
                 command.DataBytes = data;
@@ -223,7 +222,7 @@ namespace Talrelor
             try
             {
                 CPU2000Command command = new CPU2000Command();
-                command.Command = 0x24;
+                command.Command = LOADCMDS.BOOTLOADER.BOOT_FINISH;
                 command.ExpectResponse = false;
                 command.IgnoreResponse = false;
                 byte[] outbytes;
@@ -263,14 +262,14 @@ namespace Talrelor
                         return false;
                     }
 
-                    // Waits one second after every command except code 0x21, which SendBootRecord
+                    // Waits one second after every command except BOOT_RECORD, which SendBootRecord
                     // uses, so a stream of boot records is not slowed by a second each.
-                    if (command.Command != 0x21)
+                    if (command.Command != LOADCMDS.BOOTLOADER.BOOT_RECORD)
                         Thread.Sleep(1000);
 
                     if (command.ExpectResponse)
                     {
-                        HttpWebRequest request = (HttpWebRequest)(object)WebRequest.Create(String.Format("http://{0}/Respond", ipaddress));
+                        HttpWebRequest request = (HttpWebRequest)WebRequest.Create(String.Format("http://{0}/Respond", ipaddress));
                         request.Method = "GET";
                         request.Referer = String.Format("http://{0}/", ipaddress);
                         request.UserAgent = "DoCommand_Sample";
@@ -292,7 +291,7 @@ namespace Talrelor
                         using (HttpWebResponse response = request.GetResponse() as HttpWebResponse)
                         {
                             Stream stream = response.GetResponseStream();
-                            byte[] buffer = new byte[284];
+                            byte[] buffer = new byte[FlashHeader.FLASHHEADER_MAX_SIZE];
                             // The body may arrive in several pieces, so reading goes on until it ends.
                             int bytesread = 0, read;
                             while (bytesread < buffer.Length && (read = stream.Read(buffer, bytesread, buffer.Length - bytesread)) > 0)
@@ -341,11 +340,7 @@ namespace Talrelor
             {
                 Uri uri = new Uri(String.Format("http://{0}/Upload",ipaddress));
 
-                ServicePoint servicePoint = ServicePointManager.FindServicePoint(uri);
-
-                string dashes = "";
-
-                System.Net.HttpWebRequest request = (System.Net.HttpWebRequest)(object)WebRequest.Create(uri);
+                System.Net.HttpWebRequest request = (System.Net.HttpWebRequest)WebRequest.Create(uri);
                 request.UnsafeAuthenticatedConnectionSharing = true;
                 request.Method = "PUT";
                 request.Referer = String.Format("http://{0}/",ipaddress);
@@ -354,7 +349,7 @@ namespace Talrelor
                 request.KeepAlive = false;
                 request.Accept = "*/*";
                 // The filename is the command code in decimal; for example, 0x21 is sent as "33".
-                request.Headers.Add("Content-Disposition", String.Format("attachment; filename=\"{0}\"", (int)command.Command));
+                request.Headers.Add("Content-Disposition", String.Format("attachment; filename=\"{0}\"", command.Command));
                 request.ContentLength = command.Length;
 
                 request.Timeout = 5000;
