@@ -360,27 +360,27 @@ namespace Talrelor
         {
             if (System.Object.ReferenceEquals(lhs, rhs)) return true;
             if (System.Object.Equals(lhs, null) || System.Object.Equals(rhs, null)) return false;
-            if (true != (lhs.IMGcheckField == rhs.IMGcheckField))
+            if (lhs.IMGcheckField != rhs.IMGcheckField)
                 return false;
-            if (true != (lhs.FILEcheckField == rhs.FILEcheckField))
+            if (lhs.FILEcheckField != rhs.FILEcheckField)
                 return false;
-            if (true != (lhs.ProdName == rhs.ProdName))
+            if (lhs.ProdName != rhs.ProdName)
                 return false;
-            if (true != (lhs.Version == rhs.Version))
+            if (lhs.Version != rhs.Version)
                 return false;
-            if (true != (lhs.SerialNumber == rhs.SerialNumber))
+            if (lhs.SerialNumber != rhs.SerialNumber)
                 return false;
-            if (true != (lhs.productID == rhs.productID))
+            if (lhs.productID != rhs.productID)
                 return false;
-            if (true != (lhs.prodIDExt == rhs.prodIDExt))
+            if (lhs.prodIDExt != rhs.prodIDExt)
                 return false;
-            if (true != (lhs.LoadAddress == rhs.LoadAddress))
+            if (lhs.LoadAddress != rhs.LoadAddress)
                 return false;
-            if (true != (lhs.EndAddress == rhs.EndAddress))
+            if (lhs.EndAddress != rhs.EndAddress)
                 return false;
-            if (true != (lhs.EntryAddress == rhs.EntryAddress))
+            if (lhs.EntryAddress != rhs.EntryAddress)
                 return false;
-            if (true != (lhs.ItisApplication == rhs.ItisApplication))
+            if (lhs.ItisApplication != rhs.ItisApplication)
                 return false;
             return true;
         }
