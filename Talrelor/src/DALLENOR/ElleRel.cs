@@ -123,7 +123,6 @@ namespace Talrelor.DALLENOR
 			}
 		}
 		
-		private string _InstrumentType = "";
 		public string InstrumentType{
 			get{
 				return "";
@@ -410,7 +409,7 @@ namespace Talrelor.DALLENOR
                             if (bytesTotal != 0)
                                 realProgress = (float)(bytesSent) / (float)bytesTotal;
                             else
-                                realProgress = (float)0;
+                                realProgress = 0;
                             _PercentComplete = 100 * realProgress;
                         }
 					}

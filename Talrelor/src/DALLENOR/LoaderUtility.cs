@@ -283,7 +283,7 @@ namespace Talrelor.DALLENOR
         // Old (APCS) instruments have byte 1 of prodIDExt equal to PersonalityID, with
         // BitConverter using the machine byte order. If anything throws, the header is treated as
         // old.
-        return (long)BitConverter.GetBytes(fh.prodIDExt)[1] == fh.PersonalityID;
+        return BitConverter.GetBytes(fh.prodIDExt)[1] == fh.PersonalityID;
       }
       catch
       {
@@ -1017,8 +1017,7 @@ namespace Talrelor.DALLENOR
           
           if (_LoadingInfos[ip].LoaderType == "ElleRel")
           {
-            FlashHeader fh = null;
-            fh = ic.GetFlashHeader(ip);
+            FlashHeader fh = ic.GetFlashHeader(ip);
 
             if (!_LoadingInfos.ContainsKey(ip))
               _LoadingInfos.Add(ip, new InstrumentLoadingInfo());
